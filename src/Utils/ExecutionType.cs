@@ -1,0 +1,14 @@
+namespace UiPath.Integration.OfficeExtensions.Utils
+{
+    internal enum ExecutionType
+    {
+        /// <summary>
+        /// Selects which executor runs.
+        /// </summary>
+        ExcelAddin,
+
+        RepairOfficeInterop,
+
+        RunRepair,
+    }
+}
