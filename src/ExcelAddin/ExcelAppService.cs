@@ -183,7 +183,7 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
                         // Must build the same URL as
                         // ExtractPublicKeyFromVstoAndAddToInclusionList, or stale entries will not
                         // match; the comparison ignores case.
-                        var urlShouldBe = @"file:///" + studioPath + @"\UiPath.Integration.ExcelAddIn.vsto";
+                        var urlShouldBe = @"file:///" + Path.Combine(studioPath, "UiPath.Integration.ExcelAddIn.vsto");
 
                         if (urlFromValue.Equals(urlShouldBe, StringComparison.OrdinalIgnoreCase))
                         {

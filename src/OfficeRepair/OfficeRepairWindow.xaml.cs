@@ -152,7 +152,7 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair
 
             ControlHelpers.PopulateComboBoxWithEnumValues(_microsoftOfficeRepairForm.Version, OfficeConstants.NewerThan2010,
                 version);
-            ControlHelpers.PopulateComboBoxWithEnumValues(_microsoftOfficeRepairForm.Bitness,
+            ControlHelpers.PopulateComboBoxWithEnumValues<OfficeBitness>(_microsoftOfficeRepairForm.Bitness,
                 firstNotNullApplication.Bitness);
 
             // Changing the suite version or bitness also hides the plan, the same as changing any

@@ -43,12 +43,10 @@ namespace UiPath.Integration.OfficeExtensions.Utils
                 }
 
                 _logWriter.Trace($"{nameof(ImportSigningCertificate)} Importing SignerCertificate into the CurrentUser TrustedPublisher store");
-                using (var certificate = new X509Certificate2())
+                // Exporting as Cert and building from those bytes gives an X509Certificate2 with
+                // only the public certificate, which is the form Add needs.
+                using (var certificate = new X509Certificate2(signerCertificate.Export(X509ContentType.Cert)))
                 {
-                    // Exporting as Cert and importing again gives an X509Certificate2 with only
-                    // the public certificate, which is the form Add needs.
-                    certificate.Import(signerCertificate.Export(X509ContentType.Cert));
-
                     // This using disposes the injected store, so this helper can import only once
                     // per store wrapper.
                     using (_certificateStoreWrapper)

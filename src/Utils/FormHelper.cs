@@ -8,14 +8,14 @@ namespace UiPath.Integration.OfficeExtensions.Utils
     /// </summary>
     internal static class FormHelper
     {
-        public static void DisableRepairOption(SingleRepairActionForm repairForm, string errorMessage)
+        public static void DisableRepairOption(this SingleRepairActionForm repairForm, string errorMessage)
         {
             repairForm.TextBox.Text = errorMessage;
             repairForm.CheckBox.IsChecked = false;
             repairForm.CheckBox.IsEnabled = false;
         }
 
-        public static void EnableRepairOption(SingleRepairActionForm repairForm, string repairSteps)
+        public static void EnableRepairOption(this SingleRepairActionForm repairForm, string repairSteps)
         {
             repairForm.TextBox.Text = repairSteps;
             repairForm.CheckBox.IsChecked = true;
