@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Xunit;
 
 namespace UiPath.Integration.OfficeExtensions.Tests
@@ -9,20 +7,10 @@ namespace UiPath.Integration.OfficeExtensions.Tests
         [Fact]
         public void Main_WithoutMode_PrintsMissingExecutionTypeError()
         {
-            var output = new StringWriter();
-            var original = Console.Out;
-            Console.SetOut(output);
-            try
-            {
-                Program.Main(new[] { "-Language", "en-US" });
-            }
-            finally
-            {
-                Console.SetOut(original);
-            }
+            var output = TestSupport.RunProgram("-Language", "en-US");
 
             Assert.Equal("{\"messages\":[{\"buttons\":\"OK\",\"icon\":\"Error\",\"id\":\"1\",\"text\":\"Missing execution type please use -ExcelAddin or -RepairOfficeInterop]\",\"translationtag\":null}],\"retry\":false}",
-                         output.ToString().Trim());
+                         output);
         }
     }
 }
