@@ -47,6 +47,11 @@ namespace UiPath.Integration.OfficeExtensions.Tests
             return output.ToString().Trim();
         }
 
+        /// <summary>
+        /// The lines, each ended by a line break.
+        /// </summary>
+        public static string Lines(params string[] lines) => string.Join(Environment.NewLine, lines) + Environment.NewLine;
+
         public static ILogWriter CreateLogWriter() => new LogWriter(LogFolder, "_Tests.log");
 
         public static ILoggerService CreateLogger() => new ToLogFileLoggerService("Tests_OfficeRepair.log", CreateLogWriter());
