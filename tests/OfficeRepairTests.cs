@@ -60,7 +60,7 @@ namespace UiPath.Integration.OfficeExtensions.Tests
             Assert.Contains($"Executing {TestSupport.CommandsFolder}\\OfficeClickToRun.exe scenario=Repair platform=x64 culture=en-us RepairType=QuickRepair",
                             File.ReadAllText(Path.Combine(TestSupport.LogFolder, $"{DateTime.Now:yyyy-MM-dd}_Tests.log")));
 
-            var backupService = new BackupService(new FileSystemService(TestSupport.CreateLogger()), new ExternalProcessExecutorService(), TestSupport.CreateLogger(), new JsonSerializerService(TestSupport.CreateLogger()));
+            var backupService = TestSupport.CreateBackupService();
             var backup = Assert.Single(backupService.ListBackups());
             var exports = backup.ContainingFiles.Select(File.ReadAllText).ToList();
             Assert.Equal(3, exports.Count);
@@ -192,7 +192,7 @@ namespace UiPath.Integration.OfficeExtensions.Tests
             var second = Path.Combine(TestSupport.WorkFolder, "second.reg");
             File.WriteAllText(second, RegHeader + "\r\n\r\n[HKEY_CURRENT_USER\\Software\\OfficeExtensionsTests]\r\n\"Restored\"=\"yes\"\r\n");
             var first = Path.Combine(TestSupport.WorkFolder, "missing.reg");
-            var backupService = new BackupService(new FileSystemService(TestSupport.CreateLogger()), new ExternalProcessExecutorService(), TestSupport.CreateLogger(), new JsonSerializerService(TestSupport.CreateLogger()));
+            var backupService = TestSupport.CreateBackupService();
 
             var exception = Assert.Throws<RepairActionException>(() => backupService.Restore(new BackupModel { ContainingFiles = new[] { first, second } }));
 

@@ -123,7 +123,7 @@ namespace UiPath.Integration.OfficeExtensions.Tests
             File.WriteAllText(Path.Combine(backups, "good", "good.json"), serializer.Serialize(new BackupModel { CreationDate = created, ContainingFiles = new[] { "a.reg" } }));
             File.WriteAllText(Path.Combine(backups, "bad", "bad.json"), "{ not json");
 
-            var listed = new BackupService(new FileSystemService(_logger), new ExternalProcessExecutorService(), _logger, serializer).ListBackups();
+            var listed = TestSupport.CreateBackupService().ListBackups();
 
             var backup = Assert.Single(listed);
             Assert.Equal("Repair 2024-01-31 14:05:09", backup.Name);

@@ -57,6 +57,15 @@ namespace UiPath.Integration.OfficeExtensions.Tests
         public static ILoggerService CreateLogger() => new ToLogFileLoggerService("Tests_OfficeRepair.log", CreateLogWriter());
 
         /// <summary>
+        /// Built as the window and the silent repair build it.
+        /// </summary>
+        public static BackupService CreateBackupService()
+        {
+            var logger = CreateLogger();
+            return new BackupService(new FileSystemService(logger), new ExternalProcessExecutorService(), logger, new JsonSerializerService(logger));
+        }
+
+        /// <summary>
         /// Sets one value, creating its key; each value is saved at once, so other processes see it.
         /// </summary>
         public static void Set(RegistryKey hive, string keyPath, string name, object value)
