@@ -167,11 +167,6 @@ namespace Reg
         private static RegistryKey OpenKey(string fullName, bool writable)
         {
             var (hive, path) = SplitHive(fullName);
-            if (path.Length == 0)
-            {
-                return writable ? hive : hive.OpenSubKey(string.Empty);
-            }
-
             return writable ? hive.CreateSubKey(path) : hive.OpenSubKey(path);
         }
 
@@ -179,7 +174,6 @@ namespace Reg
         {
             var (hive, path) = SplitHive(fullName);
             hive.DeleteSubKeyTree(path, false);
-            hive.Flush();
         }
 
         private static (RegistryKey Hive, string Path) SplitHive(string fullName)
@@ -195,7 +189,6 @@ namespace Reg
 
         private static void Close(ref RegistryKey key)
         {
-            key?.Flush();
             key?.Close();
             key = null;
         }
