@@ -24,15 +24,13 @@ namespace UiPath.Integration.OfficeExtensions.Tests
         private const string RegHeader = "Windows Registry Editor Version 5.00";
         private const string ClickToRunKey = @"SOFTWARE\Microsoft\Office\ClickToRun\Configuration";
 
-        private static readonly string BackupFolder = Path.Combine(Environment.GetEnvironmentVariable("LOCALAPPDATA"), "UiPath", "Backups");
-
         [Fact]
         public void RunRepair_FixesTypeLibsBacksUpOldKeysAndRunsQuickRepair()
         {
             Registry.ClassesRoot.DeleteSubKeyTree(ExcelTypeLib, false);
             Registry.ClassesRoot.DeleteSubKeyTree(WordTypeLib, false);
-            Directory.CreateDirectory(BackupFolder);
-            Directory.Delete(BackupFolder, true);
+            Directory.CreateDirectory(TestSupport.BackupFolder);
+            Directory.Delete(TestSupport.BackupFolder, true);
             TestSupport.Set(Registry.ClassesRoot, ExcelTypeLib + @"\1.8\0\win64", "", @"C:\Old\EXCEL.EXE");
             TestSupport.Set(Registry.ClassesRoot, ExcelTypeLib + @"\1.9\0\win32", "", @"C:\Wrong\EXCEL.EXE");
             TestSupport.Set(Registry.ClassesRoot, @"Interface\{00020970-0000-0000-C000-000000000046}\TypeLib", "", "{00020905-0000-0000-C000-000000000046}");
@@ -70,7 +68,7 @@ namespace UiPath.Integration.OfficeExtensions.Tests
 
             backupService.Restore(backup);
 
-            Assert.Contains("C:\\\\Old\\\\EXCEL.EXE", TestSupport.Export(@"HKEY_CLASSES_ROOT\" + ExcelTypeLib));
+            Assert.Contains("C:\\\\Old\\\\EXCEL.EXE", TestSupport.Export(excel));
             Assert.Contains("\"DisableAllAddins\"=dword:00000001", TestSupport.Export(@"HKEY_CURRENT_USER\Software\Microsoft\Office\16.0\Excel\Security"));
         }
 

@@ -113,7 +113,7 @@ namespace UiPath.Integration.OfficeExtensions.Tests
         [Fact]
         public void ListBackups_ReadsDescriptorsAndLeavesOutUnreadableOnes()
         {
-            var backups = Path.Combine(Environment.GetEnvironmentVariable("LOCALAPPDATA"), "UiPath", "Backups");
+            var backups = TestSupport.BackupFolder;
             Directory.CreateDirectory(backups);
             Directory.Delete(backups, true);
             Directory.CreateDirectory(Path.Combine(backups, "good"));

@@ -17,6 +17,7 @@ namespace UiPath.Integration.OfficeExtensions.Tests
     internal static class TestSupport
     {
         public static readonly string LogFolder = Environment.GetEnvironmentVariable("LOCALAPPDATA") + @"\UiPath\Logs\";
+        public static readonly string BackupFolder = Path.Combine(Environment.GetEnvironmentVariable("LOCALAPPDATA"), "UiPath", "Backups");
         public static readonly string WorkFolder = Path.Combine(Path.GetTempPath(), "OfficeExtensions.Tests", "work");
 
         /// <summary>
