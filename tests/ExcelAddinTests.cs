@@ -46,12 +46,7 @@ namespace UiPath.Integration.OfficeExtensions.Tests
         [Fact]
         public void Install_RegistersAddInInclusionEntryAndSigningCertificate()
         {
-            var signer = new X509Certificate2(X509Certificate.CreateFromSignedFile(Path.Combine(AddInFolder, ExcelAddinConstants.ExcelAddInDllName)));
-            using (var store = new X509Store("TrustedPublisher", StoreLocation.CurrentUser))
-            {
-                store.Open(OpenFlags.ReadWrite);
-                store.Remove(signer);
-            }
+            var signer = ResetSigner(trusted: true);
 
             var response = Install();
 
@@ -66,11 +61,16 @@ namespace UiPath.Integration.OfficeExtensions.Tests
 
             var entry = Assert.Single(InclusionEntries());
             Assert.Equal("<RSAKeyValue xmlns=\"http://www.w3.org/2000/09/xmldsig#\"><Modulus>AQAB</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>", entry["PublicKey"]);
-            using (var store = new X509Store("TrustedPublisher", StoreLocation.CurrentUser))
-            {
-                store.Open(OpenFlags.ReadOnly);
-                Assert.Single(store.Certificates.Find(X509FindType.FindByThumbprint, signer.Thumbprint, false));
-            }
+            Assert.Single(TrustedPublishers(signer));
+        }
+
+        [Fact]
+        public void Install_WithSignerOfUntrustedChain_ImportsNoCertificate()
+        {
+            var signer = ResetSigner(trusted: false);
+
+            Assert.Equal("ExcelAddIn_SuccessfullyInstalled", Install().Tag);
+            Assert.Empty(TrustedPublishers(signer));
         }
 
         [Fact]
@@ -199,6 +199,41 @@ namespace UiPath.Integration.OfficeExtensions.Tests
                                           certificateHelper,
                                           new ExcelAddinChecker(logWriter, new FakeExcelFactory(excel), new RegistryWrap()),
                                           new ApplicationChecker(new RegistryWrap(), new EnvironmentBitnessService()));
+        }
+
+        /// <summary>
+        /// The add-in DLL's self-signed signer, taken out of TrustedPublisher and put into or out of
+        /// this user's trusted roots.
+        /// </summary>
+        private static X509Certificate2 ResetSigner(bool trusted)
+        {
+            var signer = new X509Certificate2(X509Certificate.CreateFromSignedFile(Path.Combine(AddInFolder, ExcelAddinConstants.ExcelAddInDllName)));
+            using (var publishers = new X509Store("TrustedPublisher", StoreLocation.CurrentUser))
+            using (var roots = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                publishers.Open(OpenFlags.ReadWrite);
+                publishers.Remove(signer);
+                roots.Open(OpenFlags.ReadWrite);
+                if (trusted)
+                {
+                    roots.Add(signer);
+                }
+                else
+                {
+                    roots.Remove(signer);
+                }
+            }
+
+            return signer;
+        }
+
+        private static X509Certificate2Collection TrustedPublishers(X509Certificate2 signer)
+        {
+            using (var store = new X509Store("TrustedPublisher", StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadOnly);
+                return store.Certificates.Find(X509FindType.FindByThumbprint, signer.Thumbprint, false);
+            }
         }
 
         private static Dictionary<string, string> Arguments(params (string Name, string Value)[] flags)

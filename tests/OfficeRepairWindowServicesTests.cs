@@ -91,6 +91,13 @@ namespace UiPath.Integration.OfficeExtensions.Tests
         }
 
         [Fact]
+        public void GetDescription_GivesTheComboBoxTextOrTheNameOfAnUndefinedValue()
+        {
+            Assert.Equal(Properties.Resources.Enum_Office2013, OfficeVersion.Office2013.GetDescription());
+            Assert.Equal("13", ((OfficeVersion)13).GetDescription());
+        }
+
+        [Fact]
         public void PersistedConfiguration_LoadsBackAsRunRepairReadsIt()
         {
             var file = Path.Combine(TestSupport.WorkFolder, "exported.json");

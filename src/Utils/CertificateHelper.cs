@@ -17,7 +17,8 @@ namespace UiPath.Integration.OfficeExtensions.Utils
 
         /// <summary>
         /// Adds the Authenticode signer of targetPath\fileName to the store; an unsigned or
-        /// unreadable file only logs a trace and skips the import.
+        /// unreadable file, or a signer whose chain is not trusted, only logs a trace and skips
+        /// the import.
         /// </summary>
         public void ImportSigningCertificate(string targetPath, string fileName)
         {
@@ -46,7 +47,14 @@ namespace UiPath.Integration.OfficeExtensions.Utils
                 // Exporting as Cert and building from those bytes gives an X509Certificate2 with
                 // only the public certificate, which is the form Add needs.
                 using (var certificate = new X509Certificate2(signerCertificate.Export(X509ContentType.Cert)))
+                using (var chain = new X509Chain())
                 {
+                    if (!chain.Build(certificate))
+                    {
+                        _logWriter.Trace($"{nameof(ImportSigningCertificate)} SignerCertificate chain is not trusted. Skipping import");
+                        return;
+                    }
+
                     // This using disposes the injected store, so this helper can import only once
                     // per store wrapper.
                     using (_certificateStoreWrapper)
