@@ -55,7 +55,7 @@ namespace UiPath.Integration.OfficeExtensions.Tests
             Assert.Equal(TestSupport.Lines(RegHeader, "", $"[{word}]", "", $"[{word}\\8.7]", "", $"[{word}\\8.7\\0]", "", $"[{word}\\8.7\\0\\Win64]", "@=\"/office\\\\MSWORD.OLB\"", ""),
                          TestSupport.Export(word), ignoreCase: true);
             Assert.DoesNotContain("DisableAllAddins", TestSupport.Export(@"HKEY_CURRENT_USER\Software\Microsoft\Office\16.0\Excel\Security"));
-            Assert.Contains($"Executing {TestSupport.CommandsFolder}\\OfficeClickToRun.exe scenario=Repair platform=x64 culture=en-us RepairType=QuickRepair",
+            Assert.Contains($"Executing \"{TestSupport.CommandsFolder}\\OfficeClickToRun.exe\" scenario=Repair platform=x64 culture=en-us RepairType=QuickRepair",
                             File.ReadAllText(Path.Combine(TestSupport.LogFolder, $"{DateTime.Now:yyyy-MM-dd}_Tests.log")));
 
             var backupService = TestSupport.CreateBackupService();
@@ -73,12 +73,19 @@ namespace UiPath.Integration.OfficeExtensions.Tests
         }
 
         [Fact]
-        public void RunRepair_WithMissingConfigurationFile_AnswersCancelled()
+        public void RunRepair_WithMissingConfigurationFileOrFailingRepair_AnswersCancelled()
         {
-            var response = new OfficeRepairExecutor(new OfficeRepairWindowFactory(), TestSupport.CreateLogWriter())
-                .Execute(new Dictionary<string, string> { { "RunRepair", Path.Combine(TestSupport.WorkFolder, "missing.json") } });
+            Registry.ClassesRoot.DeleteSubKeyTree(@"Interface\{91493442-5A91-11CF-8700-00AA0060263B}", false);
+            var failing = Path.Combine(TestSupport.WorkFolder, "failing.json");
+            File.WriteAllText(failing, "{\"AppInfos\":[{\"AppType\":3,\"Bitness\":1,\"InstallPath\":\"/office/POWERPNT.EXE\",\"Version\":16}]}");
 
-            Assert.Equal(new ExecutionResponse("Repair cancelled", "Information"), response);
+            foreach (var configuration in new[] { Path.Combine(TestSupport.WorkFolder, "missing.json"), failing })
+            {
+                var response = new OfficeRepairExecutor(new OfficeRepairWindowFactory(), TestSupport.CreateLogWriter())
+                    .Execute(new Dictionary<string, string> { { "RunRepair", configuration } });
+
+                Assert.Equal(new ExecutionResponse("Repair cancelled", "Information"), response);
+            }
         }
 
         [Fact]
@@ -159,25 +166,31 @@ namespace UiPath.Integration.OfficeExtensions.Tests
                 @"HKEY_CLASSES_ROOT\TypeLib\{A}\1.8\0\Win64",
                 @"HKEY_CLASSES_ROOT\TypeLib\{B}\9.6\0\Win32",
                 @"HKEY_CLASSES_ROOT\TypeLib\{B}\9.5",
-                @"HKEY_CURRENT_USER\Software\Office\Excel\Security"
+                @"HKEY_CURRENT_USER\Software\Office\Excel Tools\Options",
+                @"HKEY_CURRENT_USER\Software\Office\Excel\Security",
+                @"HKEY_CURRENT_USER\Software\Office\Excel Addins\Options"
             }.GetPathsToBackup();
 
-            Assert.Equal(new[] { @"HKEY_CLASSES_ROOT\TypeLib\{A}", @"HKEY_CLASSES_ROOT\TypeLib\{B}", @"HKEY_CURRENT_USER\Software\Office\Excel" },
-                         paths.OrderBy(x => x));
+            Assert.Equal(new[]
+                         {
+                             @"HKEY_CLASSES_ROOT\TypeLib\{A}", @"HKEY_CLASSES_ROOT\TypeLib\{B}", @"HKEY_CURRENT_USER\Software\Office\Excel",
+                             @"HKEY_CURRENT_USER\Software\Office\Excel Addins", @"HKEY_CURRENT_USER\Software\Office\Excel Tools"
+                         },
+                         paths.OrderBy(x => x, StringComparer.Ordinal));
         }
 
         [Fact]
         public void GenerateCommand_ReadsClickToRunFolderAndOfficeLanguage()
         {
             const string languageKey = @"SOFTWARE\Microsoft\Office\15.0\Common\LanguageResources";
-            TestSupport.Set(Registry.LocalMachine, ClickToRunKey, "ClientFolder", "/c2r");
+            TestSupport.Set(Registry.LocalMachine, ClickToRunKey, "ClientFolder", "/Common Files/c2r");
             TestSupport.Set(Registry.CurrentUser, languageKey, "UILanguageTag", "fr-fr");
             TestSupport.Set(Registry.CurrentUser, languageKey, "UiLanguage", "1031");
             var service = new MicrosoftOfficeRepairService(new ExternalProcessExecutorService(), new RegistryWrap(), TestSupport.CreateLogger());
 
-            Assert.Equal(@"/c2r\OfficeClickToRun.exe scenario=Repair platform=x86 culture=fr-fr RepairType=QuickRepair", service.GenerateCommand(OfficeVersion.Office2013, OfficeBitness.x86));
+            Assert.Equal(@"""/Common Files/c2r\OfficeClickToRun.exe"" scenario=Repair platform=x86 culture=fr-fr RepairType=QuickRepair", service.GenerateCommand(OfficeVersion.Office2013, OfficeBitness.x86));
             DeleteValue(Registry.CurrentUser, languageKey, "UILanguageTag");
-            Assert.Equal(@"/c2r\OfficeClickToRun.exe scenario=Repair platform=x64 culture=de-DE RepairType=QuickRepair", service.GenerateCommand(OfficeVersion.Office2013, OfficeBitness.x64));
+            Assert.Equal(@"""/Common Files/c2r\OfficeClickToRun.exe"" scenario=Repair platform=x64 culture=de-DE RepairType=QuickRepair", service.GenerateCommand(OfficeVersion.Office2013, OfficeBitness.x64));
             Assert.Null(service.GenerateCommand(OfficeVersion.Office2010, OfficeBitness.x64));
             DeleteValue(Registry.LocalMachine, ClickToRunKey, "ClientFolder");
             Assert.Null(service.GenerateCommand(OfficeVersion.Office2013, OfficeBitness.x64));
@@ -196,6 +209,22 @@ namespace UiPath.Integration.OfficeExtensions.Tests
 
             Assert.Equal($"Failed to restore the registries from file {first}, return code 1", exception.Message);
             Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\OfficeExtensionsTests"));
+        }
+
+        [Fact]
+        public void BackupRegistry_LeavesOutKeysThatCouldNotBeExported()
+        {
+            Directory.CreateDirectory(TestSupport.BackupFolder);
+            Directory.Delete(TestSupport.BackupFolder, true);
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\OfficeExtensionsTests", false);
+            TestSupport.Set(Registry.CurrentUser, @"Software\OfficeExtensionsTests\Present", "Kept", "yes");
+            var backupService = TestSupport.CreateBackupService();
+
+            backupService.BackupRegistry(new[] { @"HKEY_CURRENT_USER\Software\OfficeExtensionsTests\Missing", @"HKEY_CURRENT_USER\Software\OfficeExtensionsTests\Present" });
+
+            var backup = Assert.Single(backupService.ListBackups());
+            Assert.Contains("\"Kept\"=\"yes\"", File.ReadAllText(Assert.Single(backup.ContainingFiles)));
+            backupService.Restore(backup);
         }
 
         internal static readonly OfficeAppInfo Excel2013 = new OfficeAppInfo(OfficeAppType.Excel) { Version = OfficeVersion.Office2013, Bitness = OfficeBitness.x86, InstallPath = @"C:\Office\EXCEL.EXE" };

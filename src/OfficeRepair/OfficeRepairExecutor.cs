@@ -62,8 +62,8 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair
             var configurationLoaderService = new ConfigurationLoaderService(jsonSerializerService, fileSystemService);
             var repairService = new RepairService(registryRepairService, officeRepairService);
 
-            // Any exception from loading or repairing is swallowed and reported only as cancelled;
-            // the caller receives no details of the failure.
+            // Any exception from loading or repairing is logged and reported as cancelled; the
+            // caller receives no details of the failure.
             try
             {
                 var configuration = configurationLoaderService.Load(configurationFile);
@@ -71,8 +71,9 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair
 
                 return new ExecutionResponse { Text = ResponseDone, Icon = "Information" };
             }
-            catch
+            catch (Exception e)
             {
+                loggerService.TraceError(e.Message);
                 return new ExecutionResponse { Text = ResponseCancelled, Icon = "Information" };
             }
         }

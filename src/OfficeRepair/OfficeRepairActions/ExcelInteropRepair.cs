@@ -63,7 +63,7 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.OfficeRepairActions
             // The Office version enum cast to int gives the registry version; for example, 16
             // produces "Software\Microsoft\Office\16.0\Excel\Security".
             string key = string.Format(DisableAddinsKeyTemplate, (int)_officeInfo.Version);
-            var excelSecurityKey = _registry?.CurrentUser?.OpenSubKey(key, actionExecutor.PerformsWriteOperations);
+            using var excelSecurityKey = _registry?.CurrentUser?.OpenSubKey(key, actionExecutor.PerformsWriteOperations);
             var valueKey = excelSecurityKey?.GetValueNames()
                 .FirstOrDefault(x => x == "DisableAllAddins");
 

@@ -26,16 +26,16 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.OfficeRepairActions
             foreach (var affectedKeyPath in affectedKeys)
             {
                 var oneLevelUpPath = GetOneLevelUpPath(affectedKeyPath);
-                // Contains is a plain substring test, so a key path and a sibling that merely
-                // shares its text prefix are treated as related.
-                var lessSpecificPath = distinctKeyPathsAsHiveRoot.FirstOrDefault(x => oneLevelUpPath.Contains(x));
+                // A path covers another only when it is the same key or one of its parents, so a
+                // sibling that merely shares its text prefix is not treated as related.
+                var lessSpecificPath = distinctKeyPathsAsHiveRoot.FirstOrDefault(x => oneLevelUpPath == x || oneLevelUpPath.StartsWith(x + "\\"));
                 // if a less specific path is not containing this leaf's parent, 
                 // we need to remove the more specific path in set and add a new less specific with less granularity
                 if (lessSpecificPath == null)
                 {
                     // At most one more specific entry is removed per new path; others under it
                     // stay in the set.
-                    var exactPathHit = distinctKeyPathsAsHiveRoot.FirstOrDefault(x => x.Contains(oneLevelUpPath));
+                    var exactPathHit = distinctKeyPathsAsHiveRoot.FirstOrDefault(x => x.StartsWith(oneLevelUpPath + "\\"));
                     if (exactPathHit != null)
                     {
                         distinctKeyPathsAsHiveRoot.Remove(exactPathHit);

@@ -157,7 +157,7 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.OfficeRepairActions
 
         private void DeleteUnusedBitnessEntries(IRepairActionExecutor actionExecutor, IRegistryKey typeLib, string currentVersionSubFolder)
         {
-            var currentVersionBitnessSubfolder = typeLib.OpenSubKey(currentVersionSubFolder + "\\0", actionExecutor.PerformsWriteOperations);
+            using var currentVersionBitnessSubfolder = typeLib.OpenSubKey(currentVersionSubFolder + "\\0", actionExecutor.PerformsWriteOperations);
             // The opened key may be null; the executors return early or print a null path for it.
             actionExecutor.DeleteSubTreeAction(currentVersionBitnessSubfolder, BadOfficeBitnessSubFolder);
         }

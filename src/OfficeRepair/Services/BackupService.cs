@@ -50,7 +50,7 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Services
             var backupModel = new BackupModel
             {
                 CreationDate = creationDate,
-                ContainingFiles = affectedKeys.Select(x => BackupSingleKey(x, currentBackupFolder)).ToList()
+                ContainingFiles = affectedKeys.Select(x => BackupSingleKey(x, currentBackupFolder)).Where(x => x != null).ToList()
             };
 
             var descriptorFilePath = Path.Combine(currentBackupFolder, $"{fileNameWithoutExtension}.json");
@@ -72,11 +72,11 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Services
             };
 
             _loggerService.TraceInformation("Executing " + processInfo.FileName + " " + processInfo.Arguments);
-            // Exporting needs no elevation; a failed export is logged with its exit code but still
-            // recorded in the descriptor.
+            // Exporting needs no elevation; a failed export, such as of a key that does not exist
+            // yet, is logged with its exit code and left out of the descriptor.
             var exitCode = _processExecutor.ExecuteProcess(processInfo, false);
             _loggerService.TraceInformation($"Created backup for key {keyToBackup} in file {backupFilePath} exitCode = {exitCode}");
-            return backupFilePath;
+            return exitCode == 0 ? backupFilePath : null;
         }
 
         public IEnumerable<BackupModel> ListBackups()

@@ -39,7 +39,8 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Services
                   // Checked before building the string so that a null argument fails here, not
                   // with a less clear error later.
                   if (processInfo == null) { throw new ArgumentException(nameof(processInfo)); }
-                  return $"{processInfo.FileName} {processInfo.Arguments}";
+                  // The program is quoted, so a folder with spaces stays one part of the command.
+                  return $"\"{processInfo.FileName}\" {processInfo.Arguments}";
                 }
         }
 }

@@ -56,7 +56,8 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Services
             {
                 if (Directory.Exists(path))
                 {
-                    return Directory.EnumerateFiles(path, searchPattern, searchOption);
+                    // Listed here, so an error met while walking the subfolders is caught below.
+                    return Directory.EnumerateFiles(path, searchPattern, searchOption).ToList();
                 }
             }
             catch (Exception ex)

@@ -51,7 +51,9 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Services
             }
             catch (Exception ex)
             {
+                // Passed on, so the caller does not report a repair that was not applied.
                 _loggerService.TraceError(ex.Message);
+                throw;
             }
             finally
             {
