@@ -26,8 +26,7 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
 
         /// <summary>
         /// Returns false when Excel cannot be checked and throws when the add-in is missing or
-        /// inactive; Excel is quit on every path except exceptions from the version or store
-        /// checks.
+        /// inactive; Excel is quit on every path except exceptions from the version check.
         /// </summary>
         public bool StartExcelAndCheckAddInConnection()
         {
@@ -52,8 +51,7 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
                 return false;
 
             _logWriter.Trace("Excel version : " + (excelApp.Version ?? "could not detect"));
-            // Throws for store-installed Excel before the add-in checks run, so that Excel
-            // instance is not quit here.
+            // Throws for store-installed Excel before the add-in checks run, after quitting it.
             TryCheckIfWindowsStoreVersion(excelApp);
 
             try
@@ -141,8 +139,9 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
             }
             catch (ExcelAddinSetupException)
             {
-                // Rethrown so the store detection reaches the caller; all other errors only skip
-                // this check.
+                // Excel is quit, then the store detection is rethrown so it reaches the caller; all
+                // other errors only skip this check.
+                TryQuitExcel(excelApp, null);
                 throw;
             }
             catch (Exception e)
@@ -192,9 +191,10 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
 
         public bool IsInstalledUnderLocalMachine()
         {
-            // The key opened here is not disposed.
-            return _registry.LocalMachine
-                .OpenSubKey(ExcelAppService.ExcelAddinKey) != null;
+            using (var addInKey = _registry.LocalMachine.OpenSubKey(ExcelAppService.ExcelAddinKey))
+            {
+                return addInKey != null;
+            }
         }
 
         public bool IsInstalledUnderCurrentUser()

@@ -35,9 +35,8 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
                     _logWriter.Trace("Found VSTO registry key " + key);
                     var version = register.GetValue("Version") as string;
                     _logWriter.Trace("VSTO runtime version is " + version);
-                    // Ordinal string comparison, not numeric: "9.0.0" sorts above "10.0.50325" and
-                    // passes, so versions with a different digit count compare wrongly.
-                    if (version != null && version.CompareTo("10.0.50325") >= 0)
+                    // Compared as version numbers, so "9.0.0" ranks below "10.0.50325".
+                    if (Version.TryParse(version, out var installedVersion) && installedVersion >= new Version(10, 0, 50325))
                     {
                         // The first key holding a sufficient version ends the search; a key
                         // without a Version value is skipped.
