@@ -29,7 +29,7 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
 
             foreach (var key in allKeys)
             {
-                var register = _registry.LocalMachine.OpenSubKey(key);
+                using var register = _registry.LocalMachine.OpenSubKey(key);
                 if (register != null)
                 {
                     _logWriter.Trace("Found VSTO registry key " + key);

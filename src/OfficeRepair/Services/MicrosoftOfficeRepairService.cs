@@ -99,7 +99,8 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Services
             var localMachine = _registry.CurrentUser;
             // The version number goes into the key path as, for example, 16.0 for version value
             // 16.
-            return localMachine.OpenSubKey(@$"SOFTWARE\Microsoft\Office\{(int)officeVersion}.0\Common\LanguageResources")?.GetValue("UILanguageTag")?.ToString();
+            using var languageResources = localMachine.OpenSubKey(@$"SOFTWARE\Microsoft\Office\{(int)officeVersion}.0\Common\LanguageResources");
+            return languageResources?.GetValue("UILanguageTag")?.ToString();
         }
 
         private string GetLanguageTag(OfficeVersion officeVersion)
@@ -107,14 +108,15 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Services
             var localMachine = _registry.CurrentUser;
             // A missing value becomes Convert.ToInt32(null), which is 0; an id absent from the map
             // then yields null.
-            var languageCode = Convert.ToInt32(localMachine.OpenSubKey(@$"SOFTWARE\Microsoft\Office\{(int)officeVersion}.0\Common\LanguageResources")?.GetValue("UiLanguage")?.ToString());
+            using var languageResources = localMachine.OpenSubKey(@$"SOFTWARE\Microsoft\Office\{(int)officeVersion}.0\Common\LanguageResources");
+            var languageCode = Convert.ToInt32(languageResources?.GetValue("UiLanguage")?.ToString());
             return !OfficeConstants.LanguageIdsToLanguages.ContainsKey(languageCode) ? null : OfficeConstants.LanguageIdsToLanguages[languageCode];
         }
 
         private string GetClickToRunPath()
         {
             // Opened read-only; ClientFolder is the folder that contains OfficeClickToRun.exe.
-            var restoreFile = _registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\ClickToRun\Configuration", false);
+            using var restoreFile = _registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Office\ClickToRun\Configuration", false);
             return restoreFile?.GetValue("ClientFolder")?.ToString();
         }
     }

@@ -108,7 +108,7 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Services
         private string GetAppPathFromRegistry(string appName)
         {
             string? exePath = null;
-            var registryKey = _registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\" + appName);
+            using var registryKey = _registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\" + appName);
             if (registryKey != null)
             {
                 // An empty name reads the key's default value, which holds the full exe path.
