@@ -201,9 +201,9 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
         {
             try
             {
-                using (var adDinKey = _registry.CurrentUser.OpenSubKey(ExcelAppService.ExcelAddinKey, false))
+                using (var addInKey = _registry.CurrentUser.OpenSubKey(ExcelAppService.ExcelAddinKey, false))
                 {
-                    return adDinKey != null;
+                    return addInKey != null;
                 }
             }
             catch (Exception)

@@ -35,7 +35,7 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
         /// Check if Excel is installed or not
         /// </summary>
         /// <returns></returns>
-        public bool IsExcelnstalled()
+        public bool IsExcelInstalled()
         {
             // no need to check different bitness as Office is installed as either x86 or x64
             using (var key = _registry.LocalMachine.OpenSubKey(@"Software\Classes\Excel.Application"))

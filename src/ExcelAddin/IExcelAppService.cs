@@ -2,7 +2,7 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
 {
     internal interface IExcelAppService
     {
-        bool IsExcelnstalled();
+        bool IsExcelInstalled();
         /// <summary>
         /// The result tells whether a fresh install or a repair of an existing registration took
         /// place.

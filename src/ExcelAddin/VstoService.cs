@@ -29,11 +29,11 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
 
             foreach (var key in allKeys)
             {
-                using var register = _registry.LocalMachine.OpenSubKey(key);
-                if (register != null)
+                using var runtimeKey = _registry.LocalMachine.OpenSubKey(key);
+                if (runtimeKey != null)
                 {
                     _logWriter.Trace("Found VSTO registry key " + key);
-                    var version = register.GetValue("Version") as string;
+                    var version = runtimeKey.GetValue("Version") as string;
                     _logWriter.Trace("VSTO runtime version is " + version);
                     // Compared as version numbers, so "9.0.0" ranks below "10.0.50325".
                     if (Version.TryParse(version, out var installedVersion) && installedVersion >= new Version(10, 0, 50325))

@@ -141,19 +141,18 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair
 
         private void InitRestoreMicrosoftOfficeForm()
         {
-            // Despite the variable name, this always takes the Excel entry, and First throws if
-            // the lookup returned no Excel entry.
-            var firstNotNullApplication = _appInfos.First(x => x.AppType == OfficeAppType.Excel);
+            // First throws if the lookup returned no Excel entry.
+            var excelAppInfo = _appInfos.First(x => x.AppType == OfficeAppType.Excel);
             // Suite repair only lists versions from NewerThan2010; an older or unknown Excel
             // version falls back to Office2013.
-            var version = OfficeConstants.NewerThan2010.Contains(firstNotNullApplication.Version)
-                ? (OfficeVersion)firstNotNullApplication.Version
+            var version = OfficeConstants.NewerThan2010.Contains(excelAppInfo.Version)
+                ? (OfficeVersion)excelAppInfo.Version
                 : OfficeVersion.Office2013;
 
             ControlHelpers.PopulateComboBoxWithEnumValues(_microsoftOfficeRepairForm.Version, OfficeConstants.NewerThan2010,
                 version);
             ControlHelpers.PopulateComboBoxWithEnumValues<OfficeBitness>(_microsoftOfficeRepairForm.Bitness,
-                firstNotNullApplication.Bitness);
+                excelAppInfo.Bitness);
 
             // Changing the suite version or bitness also hides the plan, the same as changing any
             // app tab.
@@ -217,8 +216,8 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair
 
         private void Restore_OnClick(object sender, RoutedEventArgs e)
         {
-            var workItemPath = ((Button)sender).CommandParameter?.ToString();
-            _restoreBackupForm.Restore(workItemPath);
+            var backupName = ((Button)sender).CommandParameter?.ToString();
+            _restoreBackupForm.Restore(backupName);
         }
 
         private void FilePathTextChanged(object sender, TextChangedEventArgs e)

@@ -12,12 +12,12 @@ namespace UiPath.Integration.OfficeExtensions.Utils
         /// <summary>
         /// Drops one optional quote at each end, for example "'en-US'" becomes "en-US".
         /// </summary>
-        private static readonly Regex Remover = new Regex(@"^['""]?(.*?)['""]?$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex QuoteRemover = new Regex(@"^['""]?(.*?)['""]?$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
         /// <summary>
         /// Drops one or two leading dashes, for example "--Language" becomes "Language".
         /// </summary>
-        private static readonly Regex RemoverParam = new Regex(@"^-{1,2}(.*?)?$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+        private static readonly Regex DashRemover = new Regex(@"^-{1,2}(.*?)?$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
         public Dictionary<string, string> Parse(string[] arguments)
         {
@@ -39,14 +39,14 @@ namespace UiPath.Integration.OfficeExtensions.Utils
                             parsedParams.Add(paramName, "true");
                         }
 
-                        paramName = RemoverParam.Replace(token, "$1");
+                        paramName = DashRemover.Replace(token, "$1");
                     }
                     else
                     {
                         // On a repeated switch the first value wins and later ones are ignored.
                         if (!parsedParams.ContainsKey(paramName))
                         {
-                            token = Remover.Replace(token, "$1");
+                            token = QuoteRemover.Replace(token, "$1");
                             parsedParams.Add(paramName, token);
                         }
 
@@ -56,7 +56,7 @@ namespace UiPath.Integration.OfficeExtensions.Utils
                 else
                 {
                     // A bare value with no switch before it is taken as a switch name.
-                    paramName = RemoverParam.Replace(item, "$1");
+                    paramName = DashRemover.Replace(item, "$1");
                 }
             }
 

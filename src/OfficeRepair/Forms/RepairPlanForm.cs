@@ -162,10 +162,10 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Forms
             var appInfos = GetCheckedAppInfos();
             const string filter = "Registry files (*.reg)|*.reg";
             var initialFileName = "RepairInterop.reg";
-            var fileName = _messageBoxService.SaveFileDialog(filter, "reg", true, initialFileName, out var fullPath);
+            var dialogResult = _messageBoxService.SaveFileDialog(filter, "reg", true, initialFileName, out var fullPath);
             // SaveFileDialog returns a nullable bool; only an explicit true means the user
             // confirmed a path.
-            if (fileName == true)
+            if (dialogResult == true)
             {
                 _scriptGeneratorService.GenerateRegFile(appInfos, fullPath);
                 _loggerService.TraceInformation("Script generated successfully, file was saved as " + fullPath);
@@ -176,8 +176,8 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Forms
         {
             const string filter = "Json files (*.json)|*.json";
             var initialFileName = "UiPath_RepairTool_Configuration";
-            var fileName = _messageBoxService.SaveFileDialog(filter, "json", true, initialFileName, out var fullPath);
-            if (fileName == true)
+            var dialogResult = _messageBoxService.SaveFileDialog(filter, "json", true, initialFileName, out var fullPath);
+            if (dialogResult == true)
             {
                 _configurationLoaderService.Persist(BuildConfigurationModel(), fullPath);
                 _loggerService.TraceInformation("Persisted the configuration to " + fullPath);

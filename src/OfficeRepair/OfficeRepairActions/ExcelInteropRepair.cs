@@ -73,7 +73,7 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.OfficeRepairActions
                 return;
             }
 
-            actionExecutor.DeleteKeyAction(excelSecurityKey, "DisableAllAddins");
+            actionExecutor.DeleteValueAction(excelSecurityKey, "DisableAllAddins");
         }
 
         private void DeleteEmptySkypeForBusiness2016Key(IRepairActionExecutor actionExecutor)

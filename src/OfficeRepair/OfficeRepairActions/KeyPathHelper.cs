@@ -35,10 +35,10 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.OfficeRepairActions
                 {
                     // At most one more specific entry is removed per new path; others under it
                     // stay in the set.
-                    var exactPathHit = distinctKeyPathsAsHiveRoot.FirstOrDefault(x => x.StartsWith(oneLevelUpPath + "\\"));
-                    if (exactPathHit != null)
+                    var moreSpecificPath = distinctKeyPathsAsHiveRoot.FirstOrDefault(x => x.StartsWith(oneLevelUpPath + "\\"));
+                    if (moreSpecificPath != null)
                     {
-                        distinctKeyPathsAsHiveRoot.Remove(exactPathHit);
+                        distinctKeyPathsAsHiveRoot.Remove(moreSpecificPath);
                     }
 
                     distinctKeyPathsAsHiveRoot.Add(oneLevelUpPath);

@@ -95,20 +95,19 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Services
 
         private string GetUiLanguageTag(OfficeVersion officeVersion)
         {
-            // Despite the variable name, this reads the current user hive, not the local machine.
-            var localMachine = _registry.CurrentUser;
+            var currentUser = _registry.CurrentUser;
             // The version number goes into the key path as, for example, 16.0 for version value
             // 16.
-            using var languageResources = localMachine.OpenSubKey(@$"SOFTWARE\Microsoft\Office\{(int)officeVersion}.0\Common\LanguageResources");
+            using var languageResources = currentUser.OpenSubKey(@$"SOFTWARE\Microsoft\Office\{(int)officeVersion}.0\Common\LanguageResources");
             return languageResources?.GetValue("UILanguageTag")?.ToString();
         }
 
         private string GetLanguageTag(OfficeVersion officeVersion)
         {
-            var localMachine = _registry.CurrentUser;
+            var currentUser = _registry.CurrentUser;
             // A missing value becomes Convert.ToInt32(null), which is 0; an id absent from the map
             // then yields null.
-            using var languageResources = localMachine.OpenSubKey(@$"SOFTWARE\Microsoft\Office\{(int)officeVersion}.0\Common\LanguageResources");
+            using var languageResources = currentUser.OpenSubKey(@$"SOFTWARE\Microsoft\Office\{(int)officeVersion}.0\Common\LanguageResources");
             var languageCode = Convert.ToInt32(languageResources?.GetValue("UiLanguage")?.ToString());
             return !OfficeConstants.LanguageIdsToLanguages.ContainsKey(languageCode) ? null : OfficeConstants.LanguageIdsToLanguages[languageCode];
         }

@@ -13,14 +13,14 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Services
         /// <summary>
         /// The null-forgiving operator assumes LOCALAPPDATA is always set.
         /// </summary>
-        private static readonly string BackupFolderPath = Path.Combine(Environment.GetEnvironmentVariable("LOCALAPPDATA")!, @"UiPath\Logs\");
+        private static readonly string LogFolderPath = Path.Combine(Environment.GetEnvironmentVariable("LOCALAPPDATA")!, @"UiPath\Logs\");
 
         private readonly string _fileName;
         private readonly ILogWriter _logWriter;
 
         public ToLogFileLoggerService(string fileName, ILogWriter logWriter)
         {
-            _fileName = Path.Combine(BackupFolderPath, fileName);
+            _fileName = Path.Combine(LogFolderPath, fileName);
             _logWriter = logWriter;
         }
 

@@ -39,7 +39,7 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.OfficeRepairActions.A
             _affectedKeys.Add(fullKeyPath);
         }
 
-        public void DeleteKeyAction(IRegistryKey parentKey, string valueToDelete)
+        public void DeleteValueAction(IRegistryKey parentKey, string valueToDelete)
         {
             if (parentKey == null)
             {

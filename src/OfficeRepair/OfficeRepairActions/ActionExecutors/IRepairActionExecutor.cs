@@ -20,8 +20,8 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.OfficeRepairActions.A
         IRegistryKey CreateKeyAction(IRegistryKey registryKey, string keyName);
         void SetValueAction(IRegistryKey registryKey, string keyName, string value);
         /// <summary>
-        /// Despite the parameter name, this removes an entry under parentKey.
+        /// Removes the value valueToDelete stored under parentKey.
         /// </summary>
-        void DeleteKeyAction(IRegistryKey parentKey, string valueToDelete);
+        void DeleteValueAction(IRegistryKey parentKey, string valueToDelete);
     }
 }

@@ -5,7 +5,7 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.OfficeRepairActions.A
 {
     /// <summary>
     /// Collects one readable line per action; null keys print as empty paths, except in
-    /// DeleteKeyAction.
+    /// DeleteValueAction.
     /// </summary>
     internal class TextActionExecutor : IRepairActionExecutor
     {
@@ -30,7 +30,7 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.OfficeRepairActions.A
             AddMessage($"Setting registry value for key: {registryKey?.GetFullKeyName(keyName)} to {value}");
         }
 
-        public void DeleteKeyAction(IRegistryKey parentKey, string valueToDelete)
+        public void DeleteValueAction(IRegistryKey parentKey, string valueToDelete)
         {
             // parentKey is dereferenced without a null check, unlike the other actions.
             AddMessage($"Deleting registry value {valueToDelete} stored under {parentKey.Name}");
