@@ -24,13 +24,13 @@ namespace UiPath.Integration.OfficeExtensions
         /// </summary>
         public ExecutionResponseBuilder AsInfo()
         {
-            _instance.Icon = "Information";
+            _instance.Icon = ExecutionResponseIcons.Information;
             return this;
         }
 
         public ExecutionResponseBuilder AsError()
         {
-            _instance.Icon = "Error";
+            _instance.Icon = ExecutionResponseIcons.Error;
             return this;
         }
 

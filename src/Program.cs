@@ -41,7 +41,7 @@ namespace UiPath.Integration.OfficeExtensions
             {
                 // Any failure, including a missing mode switch, is still reported as one JSON
                 // error message, so the caller always gets parseable output.
-                toolResponse = BuildToolResponse(ex.Message, "Error");
+                toolResponse = BuildToolResponse(ex.Message, ExecutionResponseIcons.Error);
             }
 
             WriteSerializedResponseToConsole(toolResponse);

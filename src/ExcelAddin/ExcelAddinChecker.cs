@@ -78,7 +78,7 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
                     _logWriter.Trace("StartExcelAndCheckAddInConnection - ComAddIn detected: " + comAddIn.Description);
                     // Matched by description, which must equal the FriendlyName/Description
                     // written by RegisterExcelAddIn.
-                    if (comAddIn.Description == "UiPath Integration for Excel")
+                    if (comAddIn.Description == ExcelAddinConstants.ExcelDescriptionValue)
                     {
                         comAddInObj = comAddIn;
                     }

@@ -56,7 +56,7 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
         /// <returns></returns>
         public AddInRegisterBehavior RegisterExcelAddIn(string studioPath, bool isRepairOnly, bool addToInclusionList = true)
         {
-            var vstoPath = Path.Combine(studioPath, "UiPath.Integration.ExcelAddIn.vsto");
+            var vstoPath = Path.Combine(studioPath, ExcelAddinConstants.ExcelAddInFileName);
             _logWriter.Trace("UiPath ExcelAddIn path is " + vstoPath);
 
             var registerBehavior = AddInRegisterBehavior.Install;
@@ -83,8 +83,8 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
                     registerBehavior = AddInRegisterBehavior.Repair;
                 }
 
-                _regHelper.UpdateOrCreateRegistryValue(key, RegValueFriendlyName, "UiPath Integration for Excel", RegistryValueKind.String);
-                _regHelper.UpdateOrCreateRegistryValue(key, RegValueDescription, "UiPath Integration for Excel", RegistryValueKind.String);
+                _regHelper.UpdateOrCreateRegistryValue(key, RegValueFriendlyName, ExcelAddinConstants.ExcelFriendlyNameValue, RegistryValueKind.String);
+                _regHelper.UpdateOrCreateRegistryValue(key, RegValueDescription, ExcelAddinConstants.ExcelDescriptionValue, RegistryValueKind.String);
                 // The "|vstolocal" suffix follows the VSTO manifest convention for loading the
                 // add-in from its local path.
                 _regHelper.UpdateOrCreateRegistryValue(key, RegValueManifest, vstoPath + "|vstolocal", RegistryValueKind.String);
@@ -183,7 +183,7 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
                         // Must build the same URL as
                         // ExtractPublicKeyFromVstoAndAddToInclusionList, or stale entries will not
                         // match; the comparison ignores case.
-                        var urlShouldBe = @"file:///" + Path.Combine(studioPath, "UiPath.Integration.ExcelAddIn.vsto");
+                        var urlShouldBe = @"file:///" + Path.Combine(studioPath, ExcelAddinConstants.ExcelAddInFileName);
 
                         if (urlFromValue.Equals(urlShouldBe, StringComparison.OrdinalIgnoreCase))
                         {
@@ -210,7 +210,7 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
             var namespaceManager = new XmlNamespaceManager(vstoFileContent.NameTable);
             // The prefix is arbitrary, but the URI must be the XML digital signature namespace or
             // the XPath matches nothing.
-            namespaceManager.AddNamespace("ns", "http://www.w3.org/2000/09/xmldsig#");
+            namespaceManager.AddNamespace("ns", ExcelAddinConstants.NamespaceURL);
             var rsaKeyValueElement = vstoFileContent.SelectSingleNode("//ns:RSAKeyValue", namespaceManager);
             if (rsaKeyValueElement == null)
             {

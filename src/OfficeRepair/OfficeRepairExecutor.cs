@@ -35,8 +35,8 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair
             // Only an explicit true from ShowDialog counts as done; false or null, such as closing
             // the window, reports cancelled.
             return _officeRepairWindowFactory.Create(_logWriter).ShowDialog() == true
-                ? new ExecutionResponse { Text = ResponseDone, Icon = "Information" }
-                : new ExecutionResponse { Text = ResponseCancelled, Icon = "Information" };
+                ? new ExecutionResponse { Text = ResponseDone, Icon = ExecutionResponseIcons.Information }
+                : new ExecutionResponse { Text = ResponseCancelled, Icon = ExecutionResponseIcons.Information };
         }
 
         private ExecutionResponse ExecuteSilently(string configurationFile)
@@ -69,12 +69,12 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair
                 var configuration = configurationLoaderService.Load(configurationFile);
                 repairService.Repair(configuration);
 
-                return new ExecutionResponse { Text = ResponseDone, Icon = "Information" };
+                return new ExecutionResponse { Text = ResponseDone, Icon = ExecutionResponseIcons.Information };
             }
             catch (Exception e)
             {
                 loggerService.TraceError(e.Message);
-                return new ExecutionResponse { Text = ResponseCancelled, Icon = "Information" };
+                return new ExecutionResponse { Text = ResponseCancelled, Icon = ExecutionResponseIcons.Information };
             }
         }
     }

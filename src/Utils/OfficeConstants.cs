@@ -55,10 +55,10 @@ namespace UiPath.Integration.OfficeExtensions.Utils
         };
 
         /// <summary>
-        /// Keeps versions whose numeric value is above 14, in enum declaration order.
+        /// Keeps versions newer than Office 2010, in enum declaration order.
         /// </summary>
         public static IEnumerable<OfficeVersion> NewerThan2010 { get; }
             = new List<OfficeVersion>((OfficeVersion[])Enum.GetValues(typeof(OfficeVersion)))
-                  .Where(version => (int)version > 14);
+                  .Where(version => version > OfficeVersion.Office2010);
     }
 }

@@ -94,7 +94,7 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.OfficeRepairActions
                         continue;
                     }
 
-                    using (var skype2016Key = _registry.ClassesRoot.OpenSubKey(typeLibKeyName + "\\2.8", actionExecutor.PerformsWriteOperations))
+                    using (var skype2016Key = _registry.ClassesRoot.OpenSubKey(typeLibKeyName + "\\" + Skype2016SubKey, actionExecutor.PerformsWriteOperations))
                     {
                         // An empty 2.8 key is deleted; one that holds content is kept and only a
                         // warning is logged.
