@@ -97,7 +97,7 @@ namespace UiPath.Integration.OfficeExtensions.ExcelAddin
 
                 // A missing or too old runtime only blocks a full install; a repair goes on
                 // without it.
-                if (!_vstoService.CheckVstoRuntime() && setupArgs.RepairOnly == false)
+                if (!_vstoService.CheckVstoRuntime() && !setupArgs.RepairOnly)
                 {
                     result = new ExecutionResponseBuilder().AsError()
                                                            .WithText(Properties.Resources.MissingRuntime_ExceptionMessage)

@@ -73,26 +73,26 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair
                 RunRepairButton,
                 ExportConfiguration,
                 OutputConsole,
-                new List<UiPath.Integration.OfficeExtensions.OfficeRepair.Forms.SingleRepairActionForm>
+                new List<Forms.SingleRepairActionForm>
                 {
-                    new UiPath.Integration.OfficeExtensions.OfficeRepair.Forms.SingleRepairActionForm(
+                    new Forms.SingleRepairActionForm(
                         RepairExcelCheckbox,
                         ExcelSteps,
                         OfficeAppType.Excel),
-                    new UiPath.Integration.OfficeExtensions.OfficeRepair.Forms.SingleRepairActionForm(
+                    new Forms.SingleRepairActionForm(
                         RepairOutlookCheckbox,
                         OutlookSteps,
                         OfficeAppType.Outlook),
-                    new UiPath.Integration.OfficeExtensions.OfficeRepair.Forms.SingleRepairActionForm(
+                    new Forms.SingleRepairActionForm(
                         RepairWordCheckbox,
                         WordSteps,
                         OfficeAppType.Word),
-                    new UiPath.Integration.OfficeExtensions.OfficeRepair.Forms.SingleRepairActionForm(
+                    new Forms.SingleRepairActionForm(
                         RepairPowerPointCheckbox,
                         PowerPointSteps,
                         OfficeAppType.PowerPoint)
                 },
-                new UiPath.Integration.OfficeExtensions.OfficeRepair.Forms.SingleRepairActionForm(
+                new Forms.SingleRepairActionForm(
                     RepairOfficeCheckbox,
                     OfficeSteps),
                 scriptGeneratorService,
@@ -146,7 +146,7 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair
             // Suite repair only lists versions from NewerThan2010; an older or unknown Excel
             // version falls back to Office2013.
             var version = OfficeConstants.NewerThan2010.Contains(excelAppInfo.Version)
-                ? (OfficeVersion)excelAppInfo.Version
+                ? excelAppInfo.Version
                 : OfficeVersion.Office2013;
 
             ControlHelpers.PopulateComboBoxWithEnumValues(_microsoftOfficeRepairForm.Version, OfficeConstants.NewerThan2010,

@@ -11,8 +11,7 @@ namespace UiPath.Integration.OfficeExtensions.Utils
             // CLSID of the Excel Application COM class; creating it starts an Excel instance
             // through COM.
             var type = Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
-            var instance = (Application)Activator.CreateInstance(type);
-            return instance;
+            return (Application)Activator.CreateInstance(type);
         }
     }
 }

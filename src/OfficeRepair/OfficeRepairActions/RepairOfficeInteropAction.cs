@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Text;
 using UiPath.Integration.OfficeExtensions.OfficeRepair.OfficeRepairActions.ActionExecutors;
 using UiPath.Integration.OfficeExtensions.Utils;
 
@@ -13,7 +12,6 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.OfficeRepairActions
     {
         protected readonly OfficeAppInfo _officeInfo;
         protected readonly IRegistry _registry;
-        protected readonly StringBuilder _scriptBuilder;
         protected readonly IEnvironmentBitnessService _environmentBitnessService;
 
         /// <summary>
@@ -32,7 +30,6 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.OfficeRepairActions
             _officeInfo = officeInfo;
             _registry = registry;
             _environmentBitnessService = environmentBitnessService;
-            _scriptBuilder = new StringBuilder();
         }
 
         public string GenerateScript()

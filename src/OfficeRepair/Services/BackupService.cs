@@ -54,8 +54,7 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Services
             };
 
             var descriptorFilePath = Path.Combine(currentBackupFolder, $"{fileNameWithoutExtension}.json");
-            // descriptorFilePath is already absolute, so Path.Combine returns it unchanged.
-            _fileSystem.WriteToFile(Path.Combine(currentBackupFolder, descriptorFilePath), _jsonSerializerService.Serialize(backupModel));
+            _fileSystem.WriteToFile(descriptorFilePath, _jsonSerializerService.Serialize(backupModel));
         }
 
         private string BackupSingleKey(string keyToBackup, string rootFolder)

@@ -12,7 +12,7 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Services
                 {
                         // The "runas" verb only works through the shell, so UseShellExecute must
                         // be on for the elevation prompt to appear.
-                        if (runAsAdmin == true)
+                        if (runAsAdmin)
                         {
                             processInfo.Verb = "runas";
                             processInfo.UseShellExecute = true;

@@ -2,8 +2,6 @@ using System.Diagnostics;
 
 namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Services
 {
-    using UiPath.Integration.OfficeExtensions.OfficeRepair;
-
     internal interface IExternalProcessExecutorService
     {
         /// <summary>

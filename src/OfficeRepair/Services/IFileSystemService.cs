@@ -3,8 +3,6 @@ using System.IO;
 
 namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Services
 {
-    using System.IO;
-
     internal interface IFileSystemService
     {
         bool Exists(string path);

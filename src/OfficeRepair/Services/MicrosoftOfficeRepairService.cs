@@ -48,7 +48,7 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.Services
 
             _loggerService.TraceInformation("Executing " + _processExecutor.GetCommand(processInfo));
             // Runs elevated and waits for it to finish, but the exit code is ignored.
-            _processExecutor?.ExecuteProcess(processInfo, true);
+            _processExecutor.ExecuteProcess(processInfo, true);
         }
 
         /// <summary>

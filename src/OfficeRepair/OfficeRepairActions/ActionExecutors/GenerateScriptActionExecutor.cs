@@ -59,13 +59,13 @@ namespace UiPath.Integration.OfficeExtensions.OfficeRepair.OfficeRepairActions.A
                 return null;
             }
 
-            string fullKeyPath = registryKey?.GetFullKeyName(keyName);
+            string fullKeyPath = registryKey.GetFullKeyName(keyName);
             _scriptBuilder.AppendLine($"[{fullKeyPath}]");
             _affectedKeys.Add(fullKeyPath);
             
             // Later SetValueAction calls need a key object; the dummy holds only the path, because
             // nothing is written.
-            return new DummyRegistryKey(registryKey?.GetFullKeyName(keyName));
+            return new DummyRegistryKey(fullKeyPath);
         }
 
         public void SetValueAction(IRegistryKey registryKey, string keyName, string value)
