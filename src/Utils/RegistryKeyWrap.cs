@@ -15,7 +15,7 @@ namespace UiPath.Integration.OfficeExtensions.Utils
         public void Dispose()
         {
             Dispose(true);
-            System.GC.SuppressFinalize(true);
+            System.GC.SuppressFinalize(this);
         }
 
         protected virtual void Dispose(bool disposing)
